@@ -1,0 +1,11 @@
+namespace ModelEquations
+{
+  public enum ModelErrors
+  {
+    SolverFailure,
+    NoEquations,
+    TooManySpecifications,
+    TooFewSpecifications,
+    InvalidValue
+  }
+}
