@@ -32,6 +32,11 @@ namespace ModelEquations.Solvers
     private static IList<string> signedAspenTechModules = new List<string>
         { "AMOSLinear.dll", "AMOSNLP.dll", "AMOSNonLinear.dll" };
 
+    /// <summary>
+    /// The resolver hooked by the newest solver.
+    /// </summary>
+    private static ResolveEventHandler amosResolver;
+
     internal IAMOSMessagesHandler _solverMessages;
     public IAMOSMessagesHandler SolverMessages
     {
@@ -84,8 +89,10 @@ namespace ModelEquations.Solvers
     internal void PrepareAmos()
     {
       if(!SetupAos.AddAosToPath()) { throw new AmosSolverException(AmosErrors.AosNotRegistered, ModelErrors.SolverFailure, Properties.Resources.AosNotRegistered); }
-      // Every construction adds another handler to the app domain, and none is removed.
-      AppDomain.CurrentDomain.AssemblyResolve += AmosAssemblyResolve;
+      // Each construction replaces the previous solver's handler, so only one stays hooked.
+      AppDomain.CurrentDomain.AssemblyResolve -= amosResolver;
+      amosResolver = AmosAssemblyResolve;
+      AppDomain.CurrentDomain.AssemblyResolve += amosResolver;
     }
 
     public IReadOnlyDictionary<Variable, double> Solve(ISystemOfEquations equations, IDictionary<Variable, double> knowns, IDictionary<Variable, double> initialUnknownGuesses)

@@ -78,7 +78,11 @@ namespace ModelEquations.Solvers.Tests
     [Fact]
     public void AssemblyResolveLoadsOnlyUnsignedModulesFromAosPath()
     {
+      Func<WeakReference> hookSolver = () => new WeakReference(new AmosSolver());
+      var replaced = hookSolver();
       var solver = new AmosSolver();
+      GC.Collect();
+      Assert.False(replaced.IsAlive);
 
       var amos = solver.AmosAssemblyResolve(null, new ResolveEventArgs("AMOS, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null"));
 
