@@ -118,11 +118,11 @@ namespace ModelEquations.Solvers
       {
         throw new AmosSolverException(AmosErrors.AosSolveFailed, ModelErrors.NoEquations, Properties.Resources.NoEquationsProvided);
       }
-      if (variables.Count > equations.Count)
+      if (variables.Count < equations.Count)
       {
         throw new AmosSolverException(AmosErrors.AosSolveFailed, ModelErrors.TooManySpecifications, Properties.Resources.AosSparseTooManySpecs);
       }
-      if (variables.Count < equations.Count)
+      if (variables.Count > equations.Count)
       {
         throw new AmosSolverException(AmosErrors.AosSolveFailed, ModelErrors.TooFewSpecifications, Properties.Resources.AosSparseTooFewSpecs);
       }

@@ -39,8 +39,8 @@ namespace ModelEquations.Solvers.Tests
     {
       var xEquation = new Equation(v => v["x"] - 1);
       AssertSolveFails(ModelErrors.NoEquations, new Equation[0], 1.0);
-      AssertSolveFails(ModelErrors.TooManySpecifications, new[] { xEquation }, 1.0, 1.0);
-      AssertSolveFails(ModelErrors.TooFewSpecifications, new[] { xEquation, xEquation }, 1.0);
+      AssertSolveFails(ModelErrors.TooFewSpecifications, new[] { xEquation }, 1.0, 1.0);
+      AssertSolveFails(ModelErrors.TooManySpecifications, new[] { xEquation, xEquation }, 1.0);
       AssertSolveFails(ModelErrors.InvalidValue, new[] { xEquation }, double.NaN);
       AssertSolveFails(ModelErrors.InvalidValue, new[] { xEquation }, double.PositiveInfinity);
     }
