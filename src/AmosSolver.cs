@@ -58,7 +58,7 @@ namespace ModelEquations.Solvers
     }
 
     internal AosSetup _aosSetup;
-    internal AosSetup SetupAos
+    internal AosSetup AosSetup
     {
       get
       {
@@ -88,7 +88,7 @@ namespace ModelEquations.Solvers
     /// </summary>
     internal void PrepareAmos()
     {
-      if(!SetupAos.AddAosToPath()) { throw new AmosSolverException(AmosErrors.AosNotRegistered, ModelErrors.SolverFailure, Properties.Resources.AosNotRegistered); }
+      if(!AosSetup.AddAosToPath()) { throw new AmosSolverException(AmosErrors.AosNotRegistered, ModelErrors.SolverFailure, Properties.Resources.AosNotRegistered); }
       // Each construction replaces the previous solver's handler, so only one stays hooked.
       AppDomain.CurrentDomain.AssemblyResolve -= amosResolver;
       amosResolver = AmosAssemblyResolve;
@@ -146,7 +146,7 @@ namespace ModelEquations.Solvers
     /// </summary>
     internal Assembly AmosAssemblyResolve(object sender, ResolveEventArgs args)
     {
-      if (!string.IsNullOrEmpty(SetupAos.AosPath))
+      if (!string.IsNullOrEmpty(AosSetup.AosPath))
       {
         // Takes the simple name from the full assembly name, for example "AMOSNonLinear,
         // Version=..." gives "AMOSNonLinear.dll".
@@ -154,7 +154,7 @@ namespace ModelEquations.Solvers
         if (signedAspenTechModules.Contains(filename, StringComparer.InvariantCultureIgnoreCase)
           || unsignedModules.Contains(filename, StringComparer.InvariantCultureIgnoreCase))
         {
-          var fullPath = Path.Combine(SetupAos.AosPath, filename);
+          var fullPath = Path.Combine(AosSetup.AosPath, filename);
           if (File.Exists(fullPath) && ValidateIfAspenTechFile(fullPath))
             return Assembly.LoadFrom(fullPath);
         }
