@@ -1,6 +1,5 @@
 using AMOS;
 using AspenTech.AspenUFS;
-using ModelEquations.Solvers.Properties;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -47,7 +47,7 @@ namespace ModelEquations.Solvers
       }
 
       // Returns null when no subkey name parses as a number.
-      return versions.LastOrDefault(versionString => double.TryParse(versionString, out var val));
+      return versions.LastOrDefault(versionString => double.TryParse(versionString, out _));
     }
 
     public virtual string GetCurrentAosVersion()
